@@ -227,7 +227,7 @@ namespace DMS.API.Controllers
                     HttpResponseMessage response = new HttpResponseMessage();
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    string url = "api/CompanyMasters/PostDeleteDept/";
+                    string url = "api/Department_Master/PostDeleteDept/";
                     response = client.PostAsJsonAsync(url, department_Master).Result;
                     string json = JsonConvert.DeserializeObject<string>(response.Content.ReadAsStringAsync().Result);
 

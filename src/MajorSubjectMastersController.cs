@@ -166,7 +166,7 @@ namespace DMS.API.Controllers
             db.SaveChanges();
             return Ok("Ok");
         }
-        public async Task<IHttpActionResult> PostUpdatecompany(MajorSubjectMaster majorSubjectMaster)
+        public async Task<IHttpActionResult> PostUpdateMajorSubject(MajorSubjectMaster majorSubjectMaster)
         {
             db.Entry(majorSubjectMaster).State = EntityState.Modified;
             try
@@ -231,12 +231,12 @@ namespace DMS.API.Controllers
                     c1.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
 
-                    string EndURL = "api/CompanyMasters/PostDeletecompany/";
+                    string EndURL = "api/MajorSubjectMasters/PostDeletecompany/";
                     var contnessty = JsonConvert.DeserializeObject<string>(c1.PostAsJsonAsync<MajorSubjectMaster>(EndURL, majorSubjectMaster).Result.Content.ReadAsStringAsync().Result);
                 }
             }
         }
-        public async Task<IHttpActionResult> DeleteCompanyMaster(MajorSubjectMaster c)
+        public async Task<IHttpActionResult> PostDeletecompany(MajorSubjectMaster c)
         {
             MajorSubjectMaster companyMaster = db.MajorSubjectMasters.Find(c.MajorId);
             if (companyMaster == null)

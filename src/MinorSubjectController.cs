@@ -239,7 +239,7 @@ namespace DMS.API.Controllers
                     HttpClient client2 = new HttpClient { BaseAddress = new Uri("http://" + Nodeentity[i].NodeIP + "/bsdmsapi/") };
                     client2.DefaultRequestHeaders.Accept.Clear();
                     client2.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    string url1 = "api/CompanyMasters/PostDeletecompany/";
+                    string url1 = "api/MinorSubject/PostDeletecompany/";
                     HttpResponseMessage response = client2.PostAsJsonAsync(url1, subject).Result;
                     string resultContent = response.Content.ReadAsStringAsync().Result;
                     var message = JsonConvert.DeserializeObject<string>(resultContent);
@@ -247,7 +247,7 @@ namespace DMS.API.Controllers
                 }
             }
         }
-        public async Task<IHttpActionResult> DeleteCompanyMaster(Subject c)
+        public async Task<IHttpActionResult> PostDeletecompany(Subject c)
         {
             Subject companymaster = db.Subjects.Find(c.MinorId);
             if (companymaster == null)

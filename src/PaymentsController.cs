@@ -29,7 +29,7 @@ namespace DMS.API.Controllers
             public string CustomerId { get; set; }
             public int Amount { get; set; }
             public int PlanType { get; set; }
-            public object GST { get; internal set; }
+            public object GST { get; set; }
         }
         public class Customer
         {

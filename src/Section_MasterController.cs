@@ -223,7 +223,7 @@ namespace DMS.API.Controllers
                     client.BaseAddress = new Uri("http://" + nodeslist[i].NodeIP + "/bsdmsapi/");
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    string urlParameters = "api/CompanyMasters/PostDeleteSection/";
+                    string urlParameters = "api/Section_Master/PostDeleteSection/";
                     HttpResponseMessage responsea = client.PostAsJsonAsync(urlParameters, section_Master).Result;
                     string aas = responsea.Content.ReadAsStringAsync().Result;
                     var ss = JsonConvert.DeserializeObject<string>(aas);
