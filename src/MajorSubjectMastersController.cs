@@ -238,7 +238,7 @@ namespace DMS.API.Controllers
         }
         public async Task<IHttpActionResult> PostDeletecompany(MajorSubjectMaster c)
         {
-            MajorSubjectMaster companyMaster = db.MajorSubjectMasters.Find(c.MajorId);
+            MajorSubjectMaster companyMaster = db.MajorSubjectMasters.Where(m => m.MajorId == c.MajorId).FirstOrDefault();
             if (companyMaster == null)
             {
                 return NotFound();

@@ -13,7 +13,8 @@ namespace DMS.API
             SQLiteFunction.RegisterFunction(typeof(Reverse));
         }
 
-        // CHARINDEX(find, text [, start]): 1-based position of find in text from start, 0 when absent.
+        // CHARINDEX(find, text [, start]): 1-based position of find in text from start, 0 when absent;
+        // case is ignored, as under SQL Server's default collation.
         [SQLiteFunction(Name = "CHARINDEX", Arguments = -1, FuncType = FunctionType.Scalar)]
         public class CharIndex : SQLiteFunction
         {
@@ -22,7 +23,7 @@ namespace DMS.API
                 if (args[0] is DBNull || args[1] is DBNull) return null;
                 int start = args.Length > 2 ? Math.Max(Convert.ToInt32(args[2]) - 1, 0) : 0;
                 string text = Convert.ToString(args[1]);
-                return start > text.Length ? 0 : text.IndexOf(Convert.ToString(args[0]), start, StringComparison.Ordinal) + 1;
+                return start > text.Length ? 0 : text.IndexOf(Convert.ToString(args[0]), start, StringComparison.OrdinalIgnoreCase) + 1;
             }
         }
 

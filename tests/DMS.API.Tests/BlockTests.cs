@@ -73,7 +73,7 @@ namespace DMS.API.Tests
             Node.SeedBlock(8602, 86, 8600, 1, "land map", "map", deleted: true);
             Node.SeedBlock(8603, 87, 8600, 1, "land of another", "other");
 
-            var found = Node.Json("POST", "api/Search/PostSearch", new { Value = "and", UserId = 86 });
+            var found = Node.Json("POST", "api/Search/PostSearch", new { Value = "AND", UserId = 86 });
             Assert.Equal(new[] { "Land records" }, found["Folders"].Select(f => (string)f["FolderName"]));
             var document = found["Documents"].Single();
             Assert.Equal(new object[] { "land deed", "deed text", true }, new object[] { (string)document["DocumentName"], (string)document["file"], (bool?)document["IsEnabled"] });

@@ -50,16 +50,17 @@ namespace DMS.API.Tests
             Assert.Equal(new[] { "Registers" }, folders.Select(f => (string)f["FolderName"]));
         }
 
-        // Each change made on node 8080 is numbered there and pushed to its peer at 8081.
+        // Each change made on node 8080 is numbered there and pushed to its peer at 8081; major
+        // subjects take their number from the caller, here one that differs from the row's Id.
         [Theory]
-        [InlineData("Department_Master", "Department_Master", "GetDepartment_Master", "DepartmentName", "Did")]
-        [InlineData("Section_Master", "Section_Master", "GetSection_Master", "SectionName", "SId")]
-        [InlineData("MajorSubjectMasters", "MajorSubjectMaster", "GetMajorSubjectMasters", "MajorSubject", "MajorId")]
-        [InlineData("MinorSubject", "Subject", "GetSubjects", "Subject1", "MinorId")]
-        public void MasterChangesAreNumberedAndReachThePeer(string controller, string entity, string list, string name, string number)
+        [InlineData("Department_Master", "Department_Master", "GetDepartment_Master", "DepartmentName", "Did", 0)]
+        [InlineData("Section_Master", "Section_Master", "GetSection_Master", "SectionName", "SId", 0)]
+        [InlineData("MajorSubjectMasters", "MajorSubjectMaster", "GetMajorSubjectMasters", "MajorSubject", "MajorId", 40)]
+        [InlineData("MinorSubject", "Subject", "GetSubjects", "Subject1", "MinorId", 0)]
+        public void MasterChangesAreNumberedAndReachThePeer(string controller, string entity, string list, string name, string number, int offset)
         {
             string api = "api/" + controller + "/";
-            int next = Node.Json("GET", api + list).Count() + 1;
+            int next = Node.Json("GET", api + list).Count() + 1 + offset;
             var first = Node.Json("POST", api + "Post" + entity, new JObject { [name] = "First", ["UserId"] = 60, [number] = next });
             var second = Node.Json("POST", api + "Post" + entity, new JObject { [name] = "Second", ["UserId"] = 60, [number] = next + 1 });
             Assert.Equal(new[] { next, next + 1 }, new[] { (int)first[number], (int)second[number] });
