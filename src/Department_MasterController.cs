@@ -39,7 +39,15 @@ namespace DMS.API.Controllers
         [ResponseType(typeof(void))]
         public IHttpActionResult PutDepartment_Master(Department_Master department_Master)
         {
+            if (department_Master == null)
+            {
+                return BadRequest();
+            }
             var Result = db.Department_Master.Where(c => c.Did == department_Master.Did).FirstOrDefault();
+            if (Result == null)
+            {
+                return NotFound();
+            }
             Result.DepartmentName = department_Master.DepartmentName;
             db.Entry(Result).State = EntityState.Modified;
             try
@@ -78,17 +86,21 @@ namespace DMS.API.Controllers
             {
                 if(cc[i].NodeIP != ipAddress)
                 {
-
-
-                    HttpClient client = new HttpClient();
-                    client.BaseAddress = new Uri("http://" + cc[i].NodeIP + "/bsdmsapi/");
-                    HttpResponseMessage response = new HttpResponseMessage();
-                    client.DefaultRequestHeaders.Accept.Clear();
-                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    string url = "api/Department_Master/PostUpdateDept/";
-                    response = client.PostAsJsonAsync(url, department_Master).Result;
-                    string json = JsonConvert.DeserializeObject<string>(response.Content.ReadAsStringAsync().Result);
-
+                    try
+                    {
+                        HttpClient client = new HttpClient();
+                        client.BaseAddress = new Uri("http://" + cc[i].NodeIP + "/bsdmsapi/");
+                        HttpResponseMessage response = new HttpResponseMessage();
+                        client.DefaultRequestHeaders.Accept.Clear();
+                        client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        string url = "api/Department_Master/PostUpdateDept/";
+                        response = client.PostAsJsonAsync(url, department_Master).Result;
+                        string json = JsonConvert.DeserializeObject<string>(response.Content.ReadAsStringAsync().Result);
+                    }
+                    catch (Exception)
+                    {
+                        // a node that is down or answers with an error misses this change; the others still get it
+                    }
                 }
 
             }
@@ -144,17 +156,21 @@ namespace DMS.API.Controllers
             {
                 if(cc[i].NodeIP != ipAddress)
                 {
-
-
-                    HttpClient client = new HttpClient();
-                    client.BaseAddress = new Uri("http://" + cc[i].NodeIP + "/bsdmsapi/");
-                    HttpResponseMessage response = new HttpResponseMessage();
-                    client.DefaultRequestHeaders.Accept.Clear();
-                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    string url = "api/Department_Master/PostAddDept/";
-                    response = client.PostAsJsonAsync(url, DeptMaster).Result;
-                    string json = JsonConvert.DeserializeObject<string>(response.Content.ReadAsStringAsync().Result);
-
+                    try
+                    {
+                        HttpClient client = new HttpClient();
+                        client.BaseAddress = new Uri("http://" + cc[i].NodeIP + "/bsdmsapi/");
+                        HttpResponseMessage response = new HttpResponseMessage();
+                        client.DefaultRequestHeaders.Accept.Clear();
+                        client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        string url = "api/Department_Master/PostAddDept/";
+                        response = client.PostAsJsonAsync(url, DeptMaster).Result;
+                        string json = JsonConvert.DeserializeObject<string>(response.Content.ReadAsStringAsync().Result);
+                    }
+                    catch (Exception)
+                    {
+                        // a node that is down or answers with an error misses this change; the others still get it
+                    }
                 }
             }
         }
@@ -220,23 +236,27 @@ namespace DMS.API.Controllers
             {
                 if(cc[i].NodeIP != ipAddress)
                 {
-
-
-                    HttpClient client = new HttpClient();
-                    client.BaseAddress = new Uri("http://" + cc[i].NodeIP + "/bsdmsapi/");
-                    HttpResponseMessage response = new HttpResponseMessage();
-                    client.DefaultRequestHeaders.Accept.Clear();
-                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    string url = "api/Department_Master/PostDeleteDept/";
-                    response = client.PostAsJsonAsync(url, department_Master).Result;
-                    string json = JsonConvert.DeserializeObject<string>(response.Content.ReadAsStringAsync().Result);
-
+                    try
+                    {
+                        HttpClient client = new HttpClient();
+                        client.BaseAddress = new Uri("http://" + cc[i].NodeIP + "/bsdmsapi/");
+                        HttpResponseMessage response = new HttpResponseMessage();
+                        client.DefaultRequestHeaders.Accept.Clear();
+                        client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        string url = "api/Department_Master/PostDeleteDept/";
+                        response = client.PostAsJsonAsync(url, department_Master).Result;
+                        string json = JsonConvert.DeserializeObject<string>(response.Content.ReadAsStringAsync().Result);
+                    }
+                    catch (Exception)
+                    {
+                        // a node that is down or answers with an error misses this change; the others still get it
+                    }
                 }
             }
         }
         public async Task<IHttpActionResult> PostDeleteDept(Department_Master department_Master)
         {
-            Department_Master p = db.Department_Master.Find(department_Master.Did);
+            Department_Master p = db.Department_Master.Where(c => c.Did == department_Master.Did).FirstOrDefault();
             if (p == null)
             {
                 return NotFound();

@@ -120,5 +120,14 @@ namespace DMS.API.Controllers
             var name = db.FilePlans.Where(c => c.ID == fileId).Select(c => c.FileplanName).FirstOrDefault();
             return name;
         }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+                redis.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

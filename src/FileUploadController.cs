@@ -179,7 +179,8 @@ namespace DMS.API.Controllers
             var database = rediscon.GetDatabase();
             for (int i = 0; i < details.Count; i++)
             {
-                if (details[i].DocumentType != "image/png" || details[i].DocumentType != "image/png")
+                value = true;
+                if (details[i].DocumentType != "image/png")
                 {
                     value = null;
                 }
@@ -303,6 +304,15 @@ namespace DMS.API.Controllers
             db.Entry(detail).State = System.Data.Entity.EntityState.Modified;
             db.SaveChanges();
             return Ok(detail);
+        }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+                rediscon.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
     public class FolderViewModelOne

@@ -208,5 +208,14 @@ namespace DMS.API.Controllers
             return FileName = (from c in entities.FilePlans where c.ID == fileId select c.FileplanName).
                 FirstOrDefault<string>();
         }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                entities.Dispose();
+                rediscon.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

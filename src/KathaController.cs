@@ -24,6 +24,14 @@ namespace DMS.API.Controllers
 
             return Ok(kathafiles);
         }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
 
     }
 }

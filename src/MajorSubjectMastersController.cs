@@ -39,7 +39,15 @@ namespace DMS.API.Controllers
         public IHttpActionResult PutMajorSubjectMaster(MajorSubjectMaster majorSubjectMaster)
         {
 
+            if (majorSubjectMaster == null)
+            {
+                return BadRequest();
+            }
             var u = db.MajorSubjectMasters.Where(c => c.MajorId == majorSubjectMaster.MajorId).FirstOrDefault();
+            if (u == null)
+            {
+                return NotFound();
+            }
             u.MajorSubject = majorSubjectMaster.MajorSubject;
             
             db.Entry(u).State = EntityState.Modified;
@@ -118,18 +126,25 @@ namespace DMS.API.Controllers
             {
                 if (cc[i].NodeIP != currentip)
                 {
-                    HttpClient c1 = new HttpClient
+                    try
                     {
-                        BaseAddress = new Uri("http://" + cc[i].NodeIP + "/bsdmsapi/")
-                    };
+                        HttpClient c1 = new HttpClient
+                        {
+                            BaseAddress = new Uri("http://" + cc[i].NodeIP + "/bsdmsapi/")
+                        };
 
-                    var contentType = new object();
-                    c1.DefaultRequestHeaders.Accept.Clear();
-                    c1.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        var contentType = new object();
+                        c1.DefaultRequestHeaders.Accept.Clear();
+                        c1.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
 
-                    string EndURL = "api/MajorSubjectMasters/PostAddMajorSubject/";
-                    var contnessty = JsonConvert.DeserializeObject<string>(c1.PostAsJsonAsync<MajorSubjectMaster>(EndURL, majorSubjectMaster).Result.Content.ReadAsStringAsync().Result);
+                        string EndURL = "api/MajorSubjectMasters/PostAddMajorSubject/";
+                        var contnessty = JsonConvert.DeserializeObject<string>(c1.PostAsJsonAsync<MajorSubjectMaster>(EndURL, majorSubjectMaster).Result.Content.ReadAsStringAsync().Result);
+                    }
+                    catch (Exception)
+                    {
+                        // a node that is down or answers with an error misses this change; the others still get it
+                    }
                 }
             }
         }
@@ -142,18 +157,25 @@ namespace DMS.API.Controllers
             {
                 if (cc[i].NodeIP != currentip)
                 {
-                    HttpClient c1 = new HttpClient
+                    try
                     {
-                        BaseAddress = new Uri("http://" + cc[i].NodeIP + "/bsdmsapi/")
-                    };
+                        HttpClient c1 = new HttpClient
+                        {
+                            BaseAddress = new Uri("http://" + cc[i].NodeIP + "/bsdmsapi/")
+                        };
 
-                    var contentType = new object();
-                    c1.DefaultRequestHeaders.Accept.Clear();
-                    c1.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        var contentType = new object();
+                        c1.DefaultRequestHeaders.Accept.Clear();
+                        c1.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
 
-                    string EndURL = "api/MajorSubjectMasters/PostUpdateMajorSubject/";
-                    var contnessty = JsonConvert.DeserializeObject<string>(c1.PostAsJsonAsync<MajorSubjectMaster>(EndURL, majorSubjectMaster).Result.Content.ReadAsStringAsync().Result);
+                        string EndURL = "api/MajorSubjectMasters/PostUpdateMajorSubject/";
+                        var contnessty = JsonConvert.DeserializeObject<string>(c1.PostAsJsonAsync<MajorSubjectMaster>(EndURL, majorSubjectMaster).Result.Content.ReadAsStringAsync().Result);
+                    }
+                    catch (Exception)
+                    {
+                        // a node that is down or answers with an error misses this change; the others still get it
+                    }
                 }
             }
         }
@@ -168,7 +190,13 @@ namespace DMS.API.Controllers
         }
         public async Task<IHttpActionResult> PostUpdateMajorSubject(MajorSubjectMaster majorSubjectMaster)
         {
-            db.Entry(majorSubjectMaster).State = EntityState.Modified;
+            var u = db.MajorSubjectMasters.Where(c => c.MajorId == majorSubjectMaster.MajorId).FirstOrDefault();
+            if (u == null)
+            {
+                return NotFound();
+            }
+            u.MajorSubject = majorSubjectMaster.MajorSubject;
+            db.Entry(u).State = EntityState.Modified;
             try
             {
                 db.SaveChanges();
@@ -221,18 +249,25 @@ namespace DMS.API.Controllers
             {
                 if (cc[i].NodeIP != currentip)
                 {
-                    HttpClient c1 = new HttpClient
+                    try
                     {
-                        BaseAddress = new Uri("http://" + cc[i].NodeIP + "/bsdmsapi/")
-                    };
+                        HttpClient c1 = new HttpClient
+                        {
+                            BaseAddress = new Uri("http://" + cc[i].NodeIP + "/bsdmsapi/")
+                        };
 
 
-                    c1.DefaultRequestHeaders.Accept.Clear();
-                    c1.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        c1.DefaultRequestHeaders.Accept.Clear();
+                        c1.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
 
-                    string EndURL = "api/MajorSubjectMasters/PostDeletecompany/";
-                    var contnessty = JsonConvert.DeserializeObject<string>(c1.PostAsJsonAsync<MajorSubjectMaster>(EndURL, majorSubjectMaster).Result.Content.ReadAsStringAsync().Result);
+                        string EndURL = "api/MajorSubjectMasters/PostDeletecompany/";
+                        var contnessty = JsonConvert.DeserializeObject<string>(c1.PostAsJsonAsync<MajorSubjectMaster>(EndURL, majorSubjectMaster).Result.Content.ReadAsStringAsync().Result);
+                    }
+                    catch (Exception)
+                    {
+                        // a node that is down or answers with an error misses this change; the others still get it
+                    }
                 }
             }
         }

@@ -38,7 +38,15 @@ namespace DMS.API.Controllers
         [ResponseType(typeof(void))]
         public IHttpActionResult PutSubject(Subject sub)
         {
+            if (sub == null)
+            {
+                return BadRequest();
+            }
             var subjects = db.Subjects.Where(c => c.MinorId == sub.MinorId).FirstOrDefault();
+            if (subjects == null)
+            {
+                return NotFound();
+            }
             subjects.Subject1 = sub.Subject1;
             db.Entry(subjects).State = EntityState.Modified;
 
@@ -130,14 +138,20 @@ namespace DMS.API.Controllers
 
                 if (Nodeentity[i].NodeIP != ipaddress)
                 {
-                    HttpClient client2 = new HttpClient { BaseAddress = new Uri("http://" + Nodeentity[i].NodeIP + "/bsdmsapi/") };
-                    client2.DefaultRequestHeaders.Accept.Clear();
-                    client2.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    string url1 = "api/MinorSubject/PostAddMinorSubject/";
-                    HttpResponseMessage response = client2.PostAsJsonAsync(url1, sub).Result;
-                    string resultContent = response.Content.ReadAsStringAsync().Result;
-                    var message = JsonConvert.DeserializeObject<string>(resultContent);
-
+                    try
+                    {
+                        HttpClient client2 = new HttpClient { BaseAddress = new Uri("http://" + Nodeentity[i].NodeIP + "/bsdmsapi/") };
+                        client2.DefaultRequestHeaders.Accept.Clear();
+                        client2.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        string url1 = "api/MinorSubject/PostAddMinorSubject/";
+                        HttpResponseMessage response = client2.PostAsJsonAsync(url1, sub).Result;
+                        string resultContent = response.Content.ReadAsStringAsync().Result;
+                        var message = JsonConvert.DeserializeObject<string>(resultContent);
+                    }
+                    catch (Exception)
+                    {
+                        // a node that is down or answers with an error misses this change; the others still get it
+                    }
                 }
             }
         }
@@ -149,14 +163,20 @@ namespace DMS.API.Controllers
 
                 if (Nodeentity[i].NodeIP != ipaddress)
                 {
-                    HttpClient client2 = new HttpClient { BaseAddress = new Uri("http://" + Nodeentity[i].NodeIP + "/bsdmsapi/") };
-                    client2.DefaultRequestHeaders.Accept.Clear();
-                    client2.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    string url1 = "api/MinorSubject/PostUpdateMinorSubject/";
-                    HttpResponseMessage response = client2.PostAsJsonAsync(url1, sub).Result;
-                    string resultContent = response.Content.ReadAsStringAsync().Result;
-                    var message = JsonConvert.DeserializeObject<string>(resultContent);
-
+                    try
+                    {
+                        HttpClient client2 = new HttpClient { BaseAddress = new Uri("http://" + Nodeentity[i].NodeIP + "/bsdmsapi/") };
+                        client2.DefaultRequestHeaders.Accept.Clear();
+                        client2.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        string url1 = "api/MinorSubject/PostUpdateMinorSubject/";
+                        HttpResponseMessage response = client2.PostAsJsonAsync(url1, sub).Result;
+                        string resultContent = response.Content.ReadAsStringAsync().Result;
+                        var message = JsonConvert.DeserializeObject<string>(resultContent);
+                    }
+                    catch (Exception)
+                    {
+                        // a node that is down or answers with an error misses this change; the others still get it
+                    }
                 }
             }
         }
@@ -173,6 +193,10 @@ namespace DMS.API.Controllers
         public async Task<IHttpActionResult> PostUpdateMinorSubject(Subject sub)
         {
             var subjects = db.Subjects.Where(c => c.MinorId == sub.MinorId).FirstOrDefault();
+            if (subjects == null)
+            {
+                return NotFound();
+            }
             subjects.Subject1 = sub.Subject1;
             db.Entry(subjects).State = EntityState.Modified;
 
@@ -236,20 +260,26 @@ namespace DMS.API.Controllers
 
                 if (Nodeentity[i].NodeIP != ipaddress)
                 {
-                    HttpClient client2 = new HttpClient { BaseAddress = new Uri("http://" + Nodeentity[i].NodeIP + "/bsdmsapi/") };
-                    client2.DefaultRequestHeaders.Accept.Clear();
-                    client2.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    string url1 = "api/MinorSubject/PostDeletecompany/";
-                    HttpResponseMessage response = client2.PostAsJsonAsync(url1, subject).Result;
-                    string resultContent = response.Content.ReadAsStringAsync().Result;
-                    var message = JsonConvert.DeserializeObject<string>(resultContent);
-
+                    try
+                    {
+                        HttpClient client2 = new HttpClient { BaseAddress = new Uri("http://" + Nodeentity[i].NodeIP + "/bsdmsapi/") };
+                        client2.DefaultRequestHeaders.Accept.Clear();
+                        client2.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        string url1 = "api/MinorSubject/PostDeletecompany/";
+                        HttpResponseMessage response = client2.PostAsJsonAsync(url1, subject).Result;
+                        string resultContent = response.Content.ReadAsStringAsync().Result;
+                        var message = JsonConvert.DeserializeObject<string>(resultContent);
+                    }
+                    catch (Exception)
+                    {
+                        // a node that is down or answers with an error misses this change; the others still get it
+                    }
                 }
             }
         }
         public async Task<IHttpActionResult> PostDeletecompany(Subject c)
         {
-            Subject companymaster = db.Subjects.Find(c.MinorId);
+            Subject companymaster = db.Subjects.Where(s => s.MinorId == c.MinorId).FirstOrDefault();
             if (companymaster == null)
             {
                 return NotFound();

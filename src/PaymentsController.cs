@@ -63,6 +63,10 @@ namespace DMS.API.Controllers
         {
             var cuss = data.CustomerId;
             var orderDetails = db.CustomerOrders.Where(c => c.OrderId == cuss).FirstOrDefault();
+            if (orderDetails == null)
+            {
+                return NotFound();
+            }
             var client = new HttpClient { BaseAddress = new System.Uri("http://usermgmt.example/usrmapi/") };
 
             UserDetails us = new UserDetails()
@@ -94,7 +98,7 @@ namespace DMS.API.Controllers
         [HttpPost]
         public IHttpActionResult GetPaymentStatus(PayModel bb)
         {
-            var paymentDetails = db.TransactionTables.Where(c => c.OrderId == bb.OrderId).FirstOrDefault();
+            var paymentDetails = db.TransactionTables.Where(c => c.OrderId == bb.OrderId).FirstOrDefault() ?? new TransactionTable { OrderId = bb.OrderId, IsPaid = false };
             if (paymentDetails.IsPaid == true)
             {
                 var orders = db.CustomerOrders.Where(c => c.OrderId == paymentDetails.OrderId).OrderByDescending(c => c.Id).FirstOrDefault();
@@ -126,6 +130,14 @@ namespace DMS.API.Controllers
             }
             return newId;
 
+        }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

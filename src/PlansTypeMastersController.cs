@@ -37,7 +37,15 @@ namespace DMS.API.Controllers
         [ResponseType(typeof(void))]
         public async Task<IHttpActionResult> PutPlansTypeMaster(PlansTypeMaster plansTypeMaster)
         {
+            if (plansTypeMaster == null)
+            {
+                return BadRequest();
+            }
             var entity = await Task.Run(() => db.PlansTypeMasters.Where(c => c.Id == plansTypeMaster.Id).FirstOrDefault());
+            if (entity == null)
+            {
+                return NotFound();
+            }
 
             entity.Id = plansTypeMaster.Id;
             entity.Period = plansTypeMaster.Period;

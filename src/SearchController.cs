@@ -102,6 +102,15 @@ namespace DMS.API.Controllers
             return values;
 
         }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+                rediscon.Dispose();
+            }
+            base.Dispose(disposing);
+        }
 
 
     }

@@ -39,7 +39,15 @@ namespace DMS.API.Controllers
         {
 
 
+            if (section_Master == null)
+            {
+                return BadRequest();
+            }
             Section_Master sm = db.Section_Master.Where(c => c.SId == section_Master.SId).FirstOrDefault();
+            if (sm == null)
+            {
+                return NotFound();
+            }
             sm.SectionName = section_Master.SectionName;
 
             db.Entry(sm).State = EntityState.Modified;
@@ -118,15 +126,22 @@ namespace DMS.API.Controllers
             {
                 if(nodeslist[i].NodeIP!= CurrentNodeIP)
                 {
-                    HttpClient client = new HttpClient();
-                    client.BaseAddress = new Uri("http://" + nodeslist[i].NodeIP + "/bsdmsapi/");
-                    var response = new object();
-                    client.DefaultRequestHeaders.Accept.Clear();
-                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    string urlParameters = "api/Section_Master/PostAddSection/";
-                    HttpResponseMessage responsea = client.PostAsJsonAsync(urlParameters, section_Master).Result;
-                    string aas = responsea.Content.ReadAsStringAsync().Result;
-                    var ss = JsonConvert.DeserializeObject<string>(aas);
+                    try
+                    {
+                        HttpClient client = new HttpClient();
+                        client.BaseAddress = new Uri("http://" + nodeslist[i].NodeIP + "/bsdmsapi/");
+                        var response = new object();
+                        client.DefaultRequestHeaders.Accept.Clear();
+                        client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        string urlParameters = "api/Section_Master/PostAddSection/";
+                        HttpResponseMessage responsea = client.PostAsJsonAsync(urlParameters, section_Master).Result;
+                        string aas = responsea.Content.ReadAsStringAsync().Result;
+                        var ss = JsonConvert.DeserializeObject<string>(aas);
+                    }
+                    catch (Exception)
+                    {
+                        // a node that is down or answers with an error misses this change; the others still get it
+                    }
                 }
             }
             
@@ -140,15 +155,22 @@ namespace DMS.API.Controllers
             {
                 if (nodeslist[i].NodeIP != CurrentNodeIP)
                 {
-                    HttpClient client = new HttpClient();
-                    client.BaseAddress = new Uri("http://" + nodeslist[i].NodeIP + "/bsdmsapi/");
-                    var response = new object();
-                    client.DefaultRequestHeaders.Accept.Clear();
-                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    string urlParameters = "api/Section_Master/PostUpdateSection/";
-                    HttpResponseMessage responsea = client.PostAsJsonAsync(urlParameters, section_Master).Result;
-                    string aas = responsea.Content.ReadAsStringAsync().Result;
-                    var ss = JsonConvert.DeserializeObject<string>(aas);
+                    try
+                    {
+                        HttpClient client = new HttpClient();
+                        client.BaseAddress = new Uri("http://" + nodeslist[i].NodeIP + "/bsdmsapi/");
+                        var response = new object();
+                        client.DefaultRequestHeaders.Accept.Clear();
+                        client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        string urlParameters = "api/Section_Master/PostUpdateSection/";
+                        HttpResponseMessage responsea = client.PostAsJsonAsync(urlParameters, section_Master).Result;
+                        string aas = responsea.Content.ReadAsStringAsync().Result;
+                        var ss = JsonConvert.DeserializeObject<string>(aas);
+                    }
+                    catch (Exception)
+                    {
+                        // a node that is down or answers with an error misses this change; the others still get it
+                    }
                 }
             }
 
@@ -165,6 +187,10 @@ namespace DMS.API.Controllers
         public async Task<IHttpActionResult> PostUpdateSection(Section_Master section_Master)
         {
             Section_Master sm = db.Section_Master.Where(c => c.SId == section_Master.SId).FirstOrDefault();
+            if (sm == null)
+            {
+                return NotFound();
+            }
             sm.SectionName = section_Master.SectionName;
 
             db.Entry(sm).State = EntityState.Modified;
@@ -219,14 +245,21 @@ namespace DMS.API.Controllers
             {
                 if (nodeslist[i].NodeIP != CurrentNodeIP)
                 {
-                    HttpClient client = new HttpClient();
-                    client.BaseAddress = new Uri("http://" + nodeslist[i].NodeIP + "/bsdmsapi/");
-                    client.DefaultRequestHeaders.Accept.Clear();
-                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    string urlParameters = "api/Section_Master/PostDeleteSection/";
-                    HttpResponseMessage responsea = client.PostAsJsonAsync(urlParameters, section_Master).Result;
-                    string aas = responsea.Content.ReadAsStringAsync().Result;
-                    var ss = JsonConvert.DeserializeObject<string>(aas);
+                    try
+                    {
+                        HttpClient client = new HttpClient();
+                        client.BaseAddress = new Uri("http://" + nodeslist[i].NodeIP + "/bsdmsapi/");
+                        client.DefaultRequestHeaders.Accept.Clear();
+                        client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                        string urlParameters = "api/Section_Master/PostDeleteSection/";
+                        HttpResponseMessage responsea = client.PostAsJsonAsync(urlParameters, section_Master).Result;
+                        string aas = responsea.Content.ReadAsStringAsync().Result;
+                        var ss = JsonConvert.DeserializeObject<string>(aas);
+                    }
+                    catch (Exception)
+                    {
+                        // a node that is down or answers with an error misses this change; the others still get it
+                    }
                 }
             }
 
@@ -237,7 +270,7 @@ namespace DMS.API.Controllers
 
         public async Task<IHttpActionResult> PostDeleteSection(Section_Master section_Master)
         {
-            Section_Master cm = db.Section_Master.Find(section_Master.SId);
+            Section_Master cm = db.Section_Master.Where(c => c.SId == section_Master.SId).FirstOrDefault();
             if (cm == null)
             {
                 return NotFound();

@@ -40,11 +40,11 @@ namespace DMS.API.Tests
         [Fact]
         public void GetDocumentsAnswersTheUsersLiveDocumentsNewestFirst()
         {
-            Node.SeedBlock(8301, 83, 8300, 1, "older", "old content");
+            Node.SeedBlock(8301, 83, 8300, 1, "older", "old content", type: "image/png");
             Node.SeedBlock(8302, 83, 8300, 1, "deleted", "gone", deleted: true);
             Node.SeedBlock(8303, 83, 8300, 2, "newer", "new content");
             var documents = Node.Json("GET", "api/FileUpload/GetDocuments/83");
-            Assert.Equal(new[] { "newer new content", "older old content" }, documents.Select(d => d["DocumentName"] + " " + d["file"]));
+            Assert.Equal(new[] { "newer new content ", "older old content True" }, documents.Select(d => d["DocumentName"] + " " + d["file"] + " " + d["IsEnabled"]));
         }
 
         [Fact]
@@ -81,6 +81,18 @@ namespace DMS.API.Tests
             var none = Node.Json("POST", "api/Search/PostSearch", new { Value = "", UserId = 86 });
             Assert.Empty(none["Folders"]);
             Assert.Empty(none["Documents"]);
+        }
+
+        [Fact]
+        public void RequestsReleaseTheirRedisConnections()
+        {
+            int clients = Node.RedisClients();
+            for (int i = 0; i < 5; i++)
+            {
+                Node.Json("POST", "api/Search/PostSearch", new { Value = "nothing", UserId = 89 });
+                Node.Json("GET", "api/InwardDataprovider/GetKhatha/8999");
+            }
+            Assert.InRange(Node.RedisClients(), 0, clients + 4);
         }
 
         [Fact]

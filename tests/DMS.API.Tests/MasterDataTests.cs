@@ -50,8 +50,9 @@ namespace DMS.API.Tests
             Assert.Equal(new[] { "Registers" }, folders.Select(f => (string)f["FolderName"]));
         }
 
-        // Each change made on node 8080 is numbered there and pushed to its peer at 8081; major
-        // subjects take their number from the caller, here one that differs from the row's Id.
+        // Each change made on node 8080 is numbered there and pushed to its peer at 8081, past the
+        // node listed before it, which is down. Node 8080 alone holds one more row, so the two nodes'
+        // row Ids differ. Major subjects take their number from the caller, here one that differs from the row's Id.
         [Theory]
         [InlineData("Department_Master", "Department_Master", "GetDepartment_Master", "DepartmentName", "Did", 0)]
         [InlineData("Section_Master", "Section_Master", "GetSection_Master", "SectionName", "SId", 0)]
@@ -60,7 +61,8 @@ namespace DMS.API.Tests
         public void MasterChangesAreNumberedAndReachThePeer(string controller, string entity, string list, string name, string number, int offset)
         {
             string api = "api/" + controller + "/";
-            int next = Node.Json("GET", api + list).Count() + 1 + offset;
+            int next = Node.Json("GET", api + list).Count() + 2 + offset;
+            Node.Sql("INSERT INTO " + entity + " (" + number + ", UserId) VALUES (@p0, 61)", next - 1);
             var first = Node.Json("POST", api + "Post" + entity, new JObject { [name] = "First", ["UserId"] = 60, [number] = next });
             var second = Node.Json("POST", api + "Post" + entity, new JObject { [name] = "Second", ["UserId"] = 60, [number] = next + 1 });
             Assert.Equal(new[] { next, next + 1 }, new[] { (int)first[number], (int)second[number] });

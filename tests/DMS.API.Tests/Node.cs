@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -72,6 +73,13 @@ namespace DMS.API.Tests
             return (long)Sql("INSERT INTO BlockDetail (BlockId, ChainId, Data, DocumentName, DocumentType, FileId, FolderId, file, UserID, IsEnabled, Hash, UserName) " +
                 "VALUES (@p0, 1, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10)",
                 blockId, data, name, type, fileId, folderId.ToString(), key, userId, deleted, "hash" + blockId, "user" + userId);
+        }
+
+        // How many clients Redis has connected now.
+        public static int RedisClients()
+        {
+            var redis = Process.Start(new ProcessStartInfo("redis-cli", "INFO clients") { UseShellExecute = false, RedirectStandardOutput = true });
+            return int.Parse(Regex.Match(redis.StandardOutput.ReadToEnd(), @"connected_clients:(\d+)").Groups[1].Value);
         }
 
         static string Gzip(string text)

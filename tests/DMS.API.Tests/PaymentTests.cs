@@ -35,6 +35,7 @@ namespace DMS.API.Tests
             Assert.False((bool)Node.Json("POST", "api/Payments/GetPaymentStatus", new { OrderId = unpaid })["IsPaid"]);
             Assert.Equal(true, Node.Sql("SELECT IsPaid FROM CustomerOrder WHERE OrderId = @p0", paid));
             Assert.Equal(false, Node.Sql("SELECT IsPaid FROM CustomerOrder WHERE OrderId = @p0", unpaid));
+            Assert.False((bool)Node.Json("POST", "api/Payments/GetPaymentStatus", new { OrderId = Order("CUST1001", 300, 18) })["IsPaid"]);
         }
     }
 }
