@@ -69,18 +69,19 @@ namespace DMS.API.Tests
             var details = new { BlockId = blockId, Blocks = "block" + blockId, ChainId = 1, date, DocumentName = name, DocumentType = type, DocumentSize = content.Length.ToString(), Id = blockId, UserID = userId };
             string data = Gzip(Encrypt(JsonConvert.SerializeObject(new { Data = Encrypt(JsonConvert.SerializeObject(details)) })));
             string key = "document:" + blockId;
-            Process.Start(new ProcessStartInfo("redis-cli", "SET " + key + " " + Gzip(content)) { UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
+            RedisCli("SET " + key + " " + Gzip(content));
             return (long)Sql("INSERT INTO BlockDetail (BlockId, ChainId, Data, DocumentName, DocumentType, FileId, FolderId, file, UserID, IsEnabled, Hash, UserName) " +
                 "VALUES (@p0, 1, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10)",
                 blockId, data, name, type, fileId, folderId.ToString(), key, userId, deleted, "hash" + blockId, "user" + userId);
         }
 
         // How many clients Redis has connected now.
-        public static int RedisClients()
-        {
-            var redis = Process.Start(new ProcessStartInfo("redis-cli", "INFO clients") { UseShellExecute = false, RedirectStandardOutput = true });
-            return int.Parse(Regex.Match(redis.StandardOutput.ReadToEnd(), @"connected_clients:(\d+)").Groups[1].Value);
-        }
+        public static int RedisClients() =>
+            int.Parse(Regex.Match(RedisCli("INFO clients"), @"connected_clients:(\d+)").Groups[1].Value);
+
+        // What redis-cli prints for the given arguments.
+        static string RedisCli(string arguments) =>
+            Process.Start(new ProcessStartInfo("redis-cli", arguments) { UseShellExecute = false, RedirectStandardOutput = true }).StandardOutput.ReadToEnd();
 
         static string Gzip(string text)
         {
