@@ -183,6 +183,10 @@ namespace DMS.API.Controllers
         public async Task<IHttpActionResult> PostUpdateDept(Department_Master DeptMaster)
         {
             var Result = db.Department_Master.Where(c => c.Did == DeptMaster.Did).FirstOrDefault();
+            if (Result == null)
+            {
+                return NotFound();
+            }
             Result.DepartmentName = DeptMaster.DepartmentName;
             db.Entry(Result).State = EntityState.Modified;
             try
