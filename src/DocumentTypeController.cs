@@ -40,7 +40,7 @@ namespace DMS.API.Controllers
         public IHttpActionResult PutDocumentTypeMaster(DocumentTypeMaster documenttypemaster)
         {
 
-            int id = (int)documenttypemaster.ID;
+            int id = documenttypemaster.ID;
 
             if (!ModelState.IsValid)
             {

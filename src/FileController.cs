@@ -52,10 +52,10 @@ namespace DMS.API.Controllers
                 if (Result != null)
                 {
                     IDatabase cach = redis.GetDatabase();
-                    var DecryptKey = GenerateHash1.SymmetricDecrypt(Compression.Decompress(Result.Data.ToString()));
+                    var DecryptKey = GenerateHash1.SymmetricDecrypt(Compression.Decompress(Result.Data));
                     Chain body = JsonConvert.DeserializeObject<Chain>(DecryptKey);
 
-                    var decryptblock = GenerateHash1.SymmetricDecrypt(body.Data.ToString());
+                    var decryptblock = GenerateHash1.SymmetricDecrypt(body.Data);
                     hashdetail blocks = JsonConvert.DeserializeObject<hashdetail>(decryptblock);
                     Encoding enc = Encoding.UTF8;
                     var bytecompress = ByteCompress.Decompress(cach.StringGet(Result.file));

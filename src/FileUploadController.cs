@@ -131,8 +131,7 @@ namespace DMS.API.Controllers
 
         private int GetFileId(string fid)
         {
-            string idd = Convert.ToString(fid);
-           var fileid= Convert.ToInt32(db.FolderViews.Where(c => c.FileplanName == idd).Select(c => c.FileplanName).FirstOrDefault());
+           var fileid= Convert.ToInt32(db.FolderViews.Where(c => c.FileplanName == fid).Select(c => c.FileplanName).FirstOrDefault());
             return fileid;
         }
         [HttpPost]
@@ -171,8 +170,7 @@ namespace DMS.API.Controllers
         }
         public IHttpActionResult GetDocuments(String id)
         {
-            var fileid = id;
-            var csid = Convert.ToInt32(fileid);
+            var csid = Convert.ToInt32(id);
             bool? value = true;
             List<Application.Dal.DataModel.BlockDetail> details = db.BlockDetails.Where(c => c.file != null && c.UserID == csid && c.IsEnabled != true).OrderByDescending(c => c.Id).ToList();
             List<Block.Returndetails> vvm = new List<Block.Returndetails>();
@@ -214,7 +212,7 @@ namespace DMS.API.Controllers
         private int? GetFileID(int userid)
         {
             string uid = Convert.ToString(userid);
-            var fileName = Convert.ToInt32(db.UserFileDetails.Where(c => c.UserId == uid).Select(c => c.Id).FirstOrDefault());
+            var fileName = db.UserFileDetails.Where(c => c.UserId == uid).Select(c => c.Id).FirstOrDefault();
             return fileName;
         }
         private string GetNameofFolder(int userid)
@@ -226,7 +224,7 @@ namespace DMS.API.Controllers
         private int? GetFoldeID(int userid)
         {
             string uid = Convert.ToString(userid);
-            var fileid = Convert.ToInt32(db.UserFolderDetails.Where(c => c.UserId == uid).Select(c => c.Id).FirstOrDefault());
+            var fileid = db.UserFolderDetails.Where(c => c.UserId == uid).Select(c => c.Id).FirstOrDefault();
             return fileid;
         }
         private String GetfileId(string one)

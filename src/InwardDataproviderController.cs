@@ -37,9 +37,9 @@ namespace DMS.API.Controllers
                 foreach (var bb in blocks)
                 {
 
-                    chain = JsonConvert.DeserializeObject<Chain>(GenerateHash1.SymmetricDecrypt(Compression.Decompress(bb.Data.ToString())).ToString());
-                    string datas = GenerateHash1.SymmetricDecrypt(chain.Data.ToString());
-                    hashdetail blockdetail = JsonConvert.DeserializeObject<hashdetail>(datas.ToString());
+                    chain = JsonConvert.DeserializeObject<Chain>(GenerateHash1.SymmetricDecrypt(Compression.Decompress(bb.Data)));
+                    string datas = GenerateHash1.SymmetricDecrypt(chain.Data);
+                    hashdetail blockdetail = JsonConvert.DeserializeObject<hashdetail>(datas);
 
                     var fileinfo = entities.BlockDetails.Where(c => c.BlockId == blockdetail.BlockId).FirstOrDefault();
 
@@ -83,7 +83,7 @@ namespace DMS.API.Controllers
                         UserID = blockdetail.UserID,
                         Data = chain.Data,
                         PreviousHash = fileinfo.PreviousHash,
-                        file = new string(enc.GetChars(file)).ToString(),
+                        file = new string(enc.GetChars(file)),
                         Hash = fileinfo.Hash,
                         FileName = GetfileName(fileinfo.FileId),
                         FolderName = fileinfo.FolderId,
@@ -121,9 +121,9 @@ namespace DMS.API.Controllers
             var t = entities.BlockDetails.Where(c => c.FolderId == id).FirstOrDefault();
             if (t != null)
             {
-                chain = JsonConvert.DeserializeObject<Chain>(GenerateHash1.SymmetricDecrypt(Compression.Decompress(t.Data.ToString())).ToString());
-                string datas = GenerateHash1.SymmetricDecrypt(chain.Data.ToString());
-                hashdetail blockdetail = JsonConvert.DeserializeObject<hashdetail>(datas.ToString());
+                chain = JsonConvert.DeserializeObject<Chain>(GenerateHash1.SymmetricDecrypt(Compression.Decompress(t.Data)));
+                string datas = GenerateHash1.SymmetricDecrypt(chain.Data);
+                hashdetail blockdetail = JsonConvert.DeserializeObject<hashdetail>(datas);
                 var fileinfo = entities.BlockDetails.Where(c => c.BlockId == blockdetail.BlockId).FirstOrDefault();
 
                 var fileext = entities.FilePlans.Where(c => c.ID == fileinfo.FileId).FirstOrDefault();
@@ -167,7 +167,7 @@ namespace DMS.API.Controllers
                     UserID = blockdetail.UserID,
                     Data = chain.Data,
                     PreviousHash = fileinfo.PreviousHash,
-                    file = new string(enc.GetChars(file)).ToString(),
+                    file = new string(enc.GetChars(file)),
                     Hash = fileinfo.Hash,
                     FileName = GetfileName(fileinfo.FileId),
                     FolderName = fileinfo.FolderId,
@@ -198,14 +198,12 @@ namespace DMS.API.Controllers
 
         private string GetFolderName(int? folderId)
         {
-            string FolderName;
-            return FolderName = (from c in entities.FolderViews where c.ID == folderId select c.FolderName).
+            return (from c in entities.FolderViews where c.ID == folderId select c.FolderName).
                 FirstOrDefault<string>();
         }
         private string GetfileName(int? fileId)
         {
-            string FileName;
-            return FileName = (from c in entities.FilePlans where c.ID == fileId select c.FileplanName).
+            return (from c in entities.FilePlans where c.ID == fileId select c.FileplanName).
                 FirstOrDefault<string>();
         }
         protected override void Dispose(bool disposing)

@@ -68,7 +68,6 @@ namespace DMS.API.Controllers
                     BaseAddress = new Uri("http://nodes.example/bcsusrmapi/")
                 };
 
-                var contentType = new object();
                 c1.DefaultRequestHeaders.Accept.Clear();
                 c1.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 string cmdUrl = "api/NodeMasters/GetNode/";
@@ -104,7 +103,6 @@ namespace DMS.API.Controllers
                     BaseAddress = new Uri("http://nodes.example/bcsusrmapi/")
                 };
 
-                var contentType = new object();
                 c1.DefaultRequestHeaders.Accept.Clear();
                 c1.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 string cmdUrl = "api/NodeMasters/GetNode/";
@@ -133,7 +131,6 @@ namespace DMS.API.Controllers
                             BaseAddress = new Uri("http://" + cc[i].NodeIP + "/bsdmsapi/")
                         };
 
-                        var contentType = new object();
                         c1.DefaultRequestHeaders.Accept.Clear();
                         c1.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
@@ -164,7 +161,6 @@ namespace DMS.API.Controllers
                             BaseAddress = new Uri("http://" + cc[i].NodeIP + "/bsdmsapi/")
                         };
 
-                        var contentType = new object();
                         c1.DefaultRequestHeaders.Accept.Clear();
                         c1.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 

@@ -34,9 +34,9 @@ namespace DMS.API.Controllers
                 {
                     for (int i = 0; i < p.Count; i++)
                     {
-                        string cc = GenerateHash1.SymmetricDecrypt(BlockChain.Compression.Decompress(p[i].Data.ToString()));
+                        string cc = GenerateHash1.SymmetricDecrypt(BlockChain.Compression.Decompress(p[i].Data));
                         element = JsonConvert.DeserializeObject<Chain>(cc);
-                        string ee = GenerateHash1.SymmetricDecrypt(element.Data.ToString());
+                        string ee = GenerateHash1.SymmetricDecrypt(element.Data);
                         hashdetail he = JsonConvert.DeserializeObject<hashdetail>(ee);
                         var entity = await Task.Run(() => db.BlockDetails.Where(c => c.BlockId == he.BlockId).FirstOrDefault());
                         bool? status=null;
@@ -57,8 +57,7 @@ namespace DMS.API.Controllers
                         }
                         Encoding enc = Encoding.UTF8;
                         var valueBytes = rediscon.GetDatabase().StringGet(p[i].file);
-                        string compressedData = (string)valueBytes;
-                        var val = ByteCompress.Decompress(compressedData);
+                        var val = ByteCompress.Decompress(valueBytes);
 
                         var rd = new Returndetails()
                         {                           

@@ -65,7 +65,6 @@ namespace DMS.API.Controllers
             {
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri("http://central.example/usrmapi/");
-                var response = new object();
                 client.DefaultRequestHeaders.Accept.Clear();
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 string urlParameters = "api/NodeMasters/GetNode/";
@@ -104,7 +103,6 @@ namespace DMS.API.Controllers
             {
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri("http://central.example/usrmapi/");
-                var response = new object();
                 client.DefaultRequestHeaders.Accept.Clear();
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 string urlParameters = "api/NodeMasters/GetNode/";
@@ -130,7 +128,6 @@ namespace DMS.API.Controllers
                     {
                         HttpClient client = new HttpClient();
                         client.BaseAddress = new Uri("http://" + nodeslist[i].NodeIP + "/bsdmsapi/");
-                        var response = new object();
                         client.DefaultRequestHeaders.Accept.Clear();
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                         string urlParameters = "api/Section_Master/PostAddSection/";
@@ -159,7 +156,6 @@ namespace DMS.API.Controllers
                     {
                         HttpClient client = new HttpClient();
                         client.BaseAddress = new Uri("http://" + nodeslist[i].NodeIP + "/bsdmsapi/");
-                        var response = new object();
                         client.DefaultRequestHeaders.Accept.Clear();
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                         string urlParameters = "api/Section_Master/PostUpdateSection/";
