@@ -25,7 +25,7 @@ namespace DMS.API.Controllers
 
         public HttpResponseMessage PostUplodedDocsByFolderId([FromUri(Name = "id")] string id)
         {
-            int folderIDString = Convert.ToInt32(id);
+            int folderId = Convert.ToInt32(id);
             var detail = db.BlockDetails.Where(x => x.FolderId == id).Select(x => new { x.Id, x.DocumentType, x.DocumentName, x.FileId, x.FolderId}).ToList();
 
             return Request.CreateResponse(HttpStatusCode.OK, detail);
@@ -63,7 +63,7 @@ namespace DMS.API.Controllers
             var keyword = values[5];
             var filetype = values[6];
             var folderids = values[9];
-            int fileIDString = 0;
+            int fileCount = 0;
             
 
             var root = System.Web.Hosting.HostingEnvironment.MapPath("~/locker/");
@@ -96,20 +96,20 @@ namespace DMS.API.Controllers
             Filetype = postedFile.ContentType,
             Length = uri
         };
-        var gg= new FolderViewModelOne();
-                gg.Description = keyword;
-                gg.FileplanName = Convert.ToInt32(fileNo);
-                gg.FolderName = folderids;
-                gg.ParentId = Convert.ToInt32(fileNo);
-                gg.ParentGroup = 1;
+        var folderViewModel= new FolderViewModelOne();
+                folderViewModel.Description = keyword;
+                folderViewModel.FileplanName = Convert.ToInt32(fileNo);
+                folderViewModel.FolderName = folderids;
+                folderViewModel.ParentId = Convert.ToInt32(fileNo);
+                folderViewModel.ParentGroup = 1;
 
                 FolderView folderview = new FolderView
                 {
                     Description = keyword,
-            FileplanName = gg.FileplanName.ToString(),
-            FolderName = gg.FolderName,
-            ParentId = gg.ParentId,
-            ParentGroup = gg.ParentGroup
+            FileplanName = folderViewModel.FileplanName.ToString(),
+            FolderName = folderViewModel.FolderName,
+            ParentId = folderViewModel.ParentId,
+            ParentGroup = folderViewModel.ParentGroup
         };
                 db.FolderViews.Add(folderview);
         
@@ -119,9 +119,9 @@ namespace DMS.API.Controllers
                 db.SaveChanges();
 
             }
-            if (fileIDString > 0)
+            if (fileCount > 0)
             {
-                return (fileIDString + " Files Uploaded Successfully" );
+                return (fileCount + " Files Uploaded Successfully" );
             }
             return "Files Uploaded Successfully";
         }
@@ -137,8 +137,8 @@ namespace DMS.API.Controllers
         [HttpPost]
         public string UploadChat([FromUri(Name = "id")] string id)
         {
-            var files = Convert.ToInt32(id);
-            int fileIDString = 0;
+            var userId = Convert.ToInt32(id);
+            int fileCount = 0;
             var root = System.Web.Hosting.HostingEnvironment.MapPath("~/locker/");
             var fileList = System.Web.HttpContext.Current.Request.Files;
             for (int j = 0; j <= fileList.Count - 1; j++)
@@ -149,11 +149,11 @@ namespace DMS.API.Controllers
 
                 UserDocument userDocument = new Application.Dal.DataModel.UserDocument
                 {
-                    UserId=files,
-                    FolderId=GetFoldeID(files),
-                    FolderName=GetNameofFolder(files),
-                    FileId= GetFileID(files),
-                    FileName=GetFILEName(files),
+                    UserId=userId,
+                    FolderId=GetFoldeID(userId),
+                    FolderName=GetNameofFolder(userId),
+                    FileId= GetFileID(userId),
+                    FileName=GetFILEName(userId),
                     ChatFile= uri,
                     UplodedDate = DateTime.Now
 
@@ -162,9 +162,9 @@ namespace DMS.API.Controllers
                 db.SaveChanges();
                 
             }
-            if(fileIDString> 0)
+            if(fileCount> 0)
             {
-               return fileIDString + " Files Uploaded Successfully";
+               return fileCount + " Files Uploaded Successfully";
             }
             return "Files Uploaded Successfully";
         }
@@ -212,8 +212,8 @@ namespace DMS.API.Controllers
         private int? GetFileID(int userid)
         {
             string uid = Convert.ToString(userid);
-            var fileName = db.UserFileDetails.Where(c => c.UserId == uid).Select(c => c.Id).FirstOrDefault();
-            return fileName;
+            var fileId = db.UserFileDetails.Where(c => c.UserId == uid).Select(c => c.Id).FirstOrDefault();
+            return fileId;
         }
         private string GetNameofFolder(int userid)
         {
@@ -224,16 +224,16 @@ namespace DMS.API.Controllers
         private int? GetFoldeID(int userid)
         {
             string uid = Convert.ToString(userid);
-            var fileid = db.UserFolderDetails.Where(c => c.UserId == uid).Select(c => c.Id).FirstOrDefault();
-            return fileid;
+            var folderId = db.UserFolderDetails.Where(c => c.UserId == uid).Select(c => c.Id).FirstOrDefault();
+            return folderId;
         }
-        private String GetfileId(string one)
+        private String GetfileId(string fileReferenceId)
         {
-            return db.FilePlans.Where(c => c.FileReferenceId == one).Select(c => c.ID).FirstOrDefault().ToString();
+            return db.FilePlans.Where(c => c.FileReferenceId == fileReferenceId).Select(c => c.ID).FirstOrDefault().ToString();
         }
-        private string CreateFolderIfNotExist(string two, string folderName)
+        private string CreateFolderIfNotExist(string fileReferenceId, string folderName)
         {
-            int fileidd = db.FilePlans.Where(c => c.FileReferenceId == two).Select(c => c.ID).FirstOrDefault();
+            int fileidd = db.FilePlans.Where(c => c.FileReferenceId == fileReferenceId).Select(c => c.ID).FirstOrDefault();
             string idd = Convert.ToString(fileidd);
             var folders = db.FolderViews.Where(c => c.FileplanName == idd).ToList();
             var folderid = "";
@@ -260,24 +260,24 @@ namespace DMS.API.Controllers
             return folderid;
         }
         
-        private string GetFolderNameForServer(string two)
+        private string GetFolderNameForServer(string id)
         {
-            int folderid = Convert.ToInt32(two);
+            int folderid = Convert.ToInt32(id);
             return db.FolderViews.Where(c => c.ID == folderid).Select(c => c.FolderName).FirstOrDefault(); ;
         }
-        private string GetFolderName(string two)
+        private string GetFolderName(string id)
         {
-            int folderid = Convert.ToInt32(two);
+            int folderid = Convert.ToInt32(id);
             return db.FolderViews.Where(c => c.ParentId == folderid).Select(c => c.FolderName).FirstOrDefault(); ;
         }
-        private String GetFileNameForServer(String one)
+        private String GetFileNameForServer(String fileReferenceId)
         {
-            return db.FilePlans.Where(c => c.FileReferenceId == one).Select(c => c.FileplanName).FirstOrDefault();
+            return db.FilePlans.Where(c => c.FileReferenceId == fileReferenceId).Select(c => c.FileplanName).FirstOrDefault();
         }
 
-        private string GetFileName(string one)
+        private string GetFileName(string id)
         {
-            int fileid = Convert.ToInt32(one);
+            int fileid = Convert.ToInt32(id);
             return db.FilePlans.Where(c => c.ID == fileid).Select(c => c.FileReferenceId).FirstOrDefault();
         }
 
