@@ -29,8 +29,8 @@ namespace DMS.API.Controllers
             List<Returndetails> mycollection = new List<Returndetails>();
             bool? IsViewable = null;
             Chain chain = new Chain();
-            int ids = Convert.ToInt32(id);
-            var blocks = entities.BlockDetails.Where(c => c.FileId == ids).ToList();
+            int fileId = Convert.ToInt32(id);
+            var blocks = entities.BlockDetails.Where(c => c.FileId == fileId).ToList();
 
             if (blocks != null)
             {
@@ -45,10 +45,10 @@ namespace DMS.API.Controllers
 
                     var fileext = entities.FilePlans.Where(c => c.ID == fileinfo.FileId).FirstOrDefault();
 
-                    var id1 = fileext.ID.ToString();
+                    var fileplanId = fileext.ID.ToString();
 
 
-                    var rootFolders = entities.FolderViews.Where(c => c.FileplanName == id1 && c.ParentId == 0).ToList();
+                    var rootFolders = entities.FolderViews.Where(c => c.FileplanName == fileplanId && c.ParentId == 0).ToList();
 
                     switch (blockdetail.DocumentType)
                     {
@@ -117,7 +117,7 @@ namespace DMS.API.Controllers
             List<Returndetails> mycollection = new List<Returndetails>();
             bool? IsViewable = null;
             Chain chain = new Chain();
-            int id1 = Convert.ToInt32(id);
+            int folderId = Convert.ToInt32(id);
             var t = entities.BlockDetails.Where(c => c.FolderId == id).FirstOrDefault();
             if (t != null)
             {
@@ -128,10 +128,10 @@ namespace DMS.API.Controllers
 
                 var fileext = entities.FilePlans.Where(c => c.ID == fileinfo.FileId).FirstOrDefault();
 
-                var id11 = fileext.ID.ToString();
+                var fileplanId = fileext.ID.ToString();
 
 
-                var System1 = entities.FolderViews.Where(c => c.FileplanName == id11 && c.ParentId == 0).ToList();
+                var rootFolders = entities.FolderViews.Where(c => c.FileplanName == fileplanId && c.ParentId == 0).ToList();
 
 
 

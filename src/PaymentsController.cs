@@ -36,17 +36,17 @@ namespace DMS.API.Controllers
             public string CustomerId { get; set; }
         }
         [HttpPost]
-        public IHttpActionResult GetOrderPayments(Users aa)
+        public IHttpActionResult GetOrderPayments(Users order)
         {
-            int gst = Convert.ToInt32(aa.GST);
-            int va = (((aa.Amount*gst)/100)+aa.Amount);
+            int gst = Convert.ToInt32(order.GST);
+            int total = (((order.Amount*gst)/100)+order.Amount);
             var custorder = new CustomerOrder()
             {
-                CustomerId = aa.CustomerId,
-                Amount = aa.Amount,
-                GST = Convert.ToDecimal(aa.GST),
-                Total = va,
-                PlanType = aa.PlanType,
+                CustomerId = order.CustomerId,
+                Amount = order.Amount,
+                GST = Convert.ToDecimal(order.GST),
+                Total = total,
+                PlanType = order.PlanType,
                 OrderId = GenerateOrderId(),
                 OrderedDate = DateTime.Now,
                 IsPaid = false
@@ -61,8 +61,8 @@ namespace DMS.API.Controllers
         [HttpPost]
         public IHttpActionResult GetOrderDetailsforPayment(Customer data)
         {
-            var cuss = data.CustomerId;
-            var orderDetails = db.CustomerOrders.Where(c => c.OrderId == cuss).FirstOrDefault();
+            var orderId = data.CustomerId;
+            var orderDetails = db.CustomerOrders.Where(c => c.OrderId == orderId).FirstOrDefault();
             if (orderDetails == null)
             {
                 return NotFound();
@@ -89,16 +89,16 @@ namespace DMS.API.Controllers
                 Lname = Users.LastName,
                 Mobileno = Users.PhoneNumber,
                 CustomerId = orderDetails.CustomerId,
-                OrderId = cuss
+                OrderId = orderId
             };
             Upay m = new Upay();
             RemotePostvm remote = m.PayAmount(payment_detail);              
             return Ok(remote);
         }
         [HttpPost]
-        public IHttpActionResult GetPaymentStatus(PayModel bb)
+        public IHttpActionResult GetPaymentStatus(PayModel payment)
         {
-            var paymentDetails = db.TransactionTables.Where(c => c.OrderId == bb.OrderId).FirstOrDefault() ?? new TransactionTable { OrderId = bb.OrderId, IsPaid = false };
+            var paymentDetails = db.TransactionTables.Where(c => c.OrderId == payment.OrderId).FirstOrDefault() ?? new TransactionTable { OrderId = payment.OrderId, IsPaid = false };
             if (paymentDetails.IsPaid == true)
             {
                 var orders = db.CustomerOrders.Where(c => c.OrderId == paymentDetails.OrderId).OrderByDescending(c => c.Id).FirstOrDefault();

@@ -20,13 +20,13 @@ namespace DMS.API.Controllers
       private  ConnectionMultiplexer rediscon = ConnectionMultiplexer.Connect("localhost");
         public async Task<IHttpActionResult> PostSearch(SearchVM svm)
         {
-            List<Returndetails> RR = new List<Returndetails>();
-            List<FolderMaster> SS = new List<FolderMaster>();
+            List<Returndetails> documents = new List<Returndetails>();
+            List<FolderMaster> folders = new List<FolderMaster>();
             
             if(svm.Value !="")
             {
                    
-                SS = await Task.Run(() => db.FolderMasters.Where(c => c.FolderName.Contains(svm.Value) && c.UserId == svm.UserId).ToList());
+                folders = await Task.Run(() => db.FolderMasters.Where(c => c.FolderName.Contains(svm.Value) && c.UserId == svm.UserId).ToList());
                 var folderstatus = true;
                 Chain element = new Chain();
                 var p = await Task.Run(() => db.BlockDetails.Where(c => c.DocumentName.Contains(svm.Value) && c.UserID == svm.UserId && c.IsEnabled != folderstatus).ToList());
@@ -34,10 +34,10 @@ namespace DMS.API.Controllers
                 {
                     for (int i = 0; i < p.Count; i++)
                     {
-                        string cc = GenerateHash1.SymmetricDecrypt(BlockChain.Compression.Decompress(p[i].Data));
-                        element = JsonConvert.DeserializeObject<Chain>(cc);
-                        string ee = GenerateHash1.SymmetricDecrypt(element.Data);
-                        hashdetail he = JsonConvert.DeserializeObject<hashdetail>(ee);
+                        string chainJson = GenerateHash1.SymmetricDecrypt(BlockChain.Compression.Decompress(p[i].Data));
+                        element = JsonConvert.DeserializeObject<Chain>(chainJson);
+                        string blockJson = GenerateHash1.SymmetricDecrypt(element.Data);
+                        hashdetail he = JsonConvert.DeserializeObject<hashdetail>(blockJson);
                         var entity = await Task.Run(() => db.BlockDetails.Where(c => c.BlockId == he.BlockId).FirstOrDefault());
                         bool? status=null;
                         switch (he.DocumentType)
@@ -82,7 +82,7 @@ namespace DMS.API.Controllers
                             TimeRequired = entity.TimeRequired,
                             FolderId = p[i].FolderId
                         };
-                        RR.Add(rd);
+                        documents.Add(rd);
                     }
 
                 }
@@ -90,8 +90,8 @@ namespace DMS.API.Controllers
             }
             SearchResult SR = new SearchResult()
             {
-                Folders = SS,
-                Documents=RR
+                Folders = folders,
+                Documents=documents
             };
             return Ok(SR);
         }
