@@ -113,20 +113,20 @@ namespace DMS.API.Controllers
         [ResponseType(typeof(Department_Master))]
         public IHttpActionResult PostDepartment_Master(Department_Master department_Master)
         {
-            var count = db.Department_Master.OrderByDescending(c => c.Did).Select(c => c.Did).FirstOrDefault();
-            if (count != null)
+            var did = db.Department_Master.OrderByDescending(c => c.Did).Select(c => c.Did).FirstOrDefault();
+            if (did != null)
             {
-                count = count + 1;
+                did = did + 1;
             }
             else
             {
-                count = 1;
+                did = 1;
             }
             if (!ModelState.IsValid)
             {
                 return BadRequest(ModelState);
             }
-            department_Master.Did = count;
+            department_Master.Did = did;
             db.Department_Master.Add(department_Master);
             db.SaveChanges();
             if (department_Master != null)

@@ -136,7 +136,7 @@ namespace DMS.API.Controllers
 
 
                         string EndURL = "api/MajorSubjectMasters/PostAddMajorSubject/";
-                        var contnessty = JsonConvert.DeserializeObject<string>(c1.PostAsJsonAsync<MajorSubjectMaster>(EndURL, majorSubjectMaster).Result.Content.ReadAsStringAsync().Result);
+                        var json = JsonConvert.DeserializeObject<string>(c1.PostAsJsonAsync<MajorSubjectMaster>(EndURL, majorSubjectMaster).Result.Content.ReadAsStringAsync().Result);
                     }
                     catch (Exception)
                     {
@@ -166,7 +166,7 @@ namespace DMS.API.Controllers
 
 
                         string EndURL = "api/MajorSubjectMasters/PostUpdateMajorSubject/";
-                        var contnessty = JsonConvert.DeserializeObject<string>(c1.PostAsJsonAsync<MajorSubjectMaster>(EndURL, majorSubjectMaster).Result.Content.ReadAsStringAsync().Result);
+                        var json = JsonConvert.DeserializeObject<string>(c1.PostAsJsonAsync<MajorSubjectMaster>(EndURL, majorSubjectMaster).Result.Content.ReadAsStringAsync().Result);
                     }
                     catch (Exception)
                     {
@@ -258,7 +258,7 @@ namespace DMS.API.Controllers
 
 
                         string EndURL = "api/MajorSubjectMasters/PostDeletecompany/";
-                        var contnessty = JsonConvert.DeserializeObject<string>(c1.PostAsJsonAsync<MajorSubjectMaster>(EndURL, majorSubjectMaster).Result.Content.ReadAsStringAsync().Result);
+                        var json = JsonConvert.DeserializeObject<string>(c1.PostAsJsonAsync<MajorSubjectMaster>(EndURL, majorSubjectMaster).Result.Content.ReadAsStringAsync().Result);
                     }
                     catch (Exception)
                     {

@@ -82,21 +82,21 @@ namespace DMS.API.Controllers
         [ResponseType(typeof(Section_Master))]
         public IHttpActionResult PostSection_Master(Section_Master section_Master)
         {
-            var Id = (from c in db.Section_Master orderby c.SId descending select c.SId).FirstOrDefault();
-            if (Id != null)
+            var sid = (from c in db.Section_Master orderby c.SId descending select c.SId).FirstOrDefault();
+            if (sid != null)
             {
-                Id = Id + 1;
+                sid = sid + 1;
             }
             else
             {
-                Id = 1;
+                sid = 1;
             }
             
             if (!ModelState.IsValid)
             {
                 return BadRequest(ModelState);
             }
-            section_Master.SId = Id;
+            section_Master.SId = sid;
             db.Section_Master.Add(section_Master);
             db.SaveChanges();
             if (section_Master != null)
